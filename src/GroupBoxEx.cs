@@ -21,7 +21,7 @@ namespace LanviVia {
       // 文字
       Size textSize = TextRenderer.MeasureText(Text, Font);
       // Draw border 
-      Rectangle borderArea = e.ClipRectangle; 
+      Rectangle borderArea = ClientRectangle; 
       // The border starts half a caption height down so the caption sits on the top line. A
       // caption 16 pixels high puts it 8 pixels down.
       borderArea.Y += textSize.Height / 2;
@@ -29,7 +29,7 @@ namespace LanviVia {
       // 四角
       ControlPaint.DrawBorder(e.Graphics, borderArea, _borderColor,ButtonBorderStyle.Solid);  
       // テキスト背景
-      Rectangle textRect = e.ClipRectangle;
+      Rectangle textRect = ClientRectangle;
       // The caption background is filled 6 pixels in from the left, hiding the border line under
       // the text.
       textRect.X += 6;
