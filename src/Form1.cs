@@ -258,7 +258,6 @@ namespace LanviVia
             richTextBox_rcv_asc.BackColor = Color.White;
             richTextBox_rcv_asc.ForeColor = Color.Black;
             richTextBox_rcv_asc.Font = new Font("ＭＳ ゴシック", font_size_tbl[cmb_font_size.SelectedIndex]); //固定ピッチフォント
-            richTextBox_rcv_asc.TabStop = false;
 
             // タイマー
             timer_rcv.Interval = def_RCV_POLL_MS;
