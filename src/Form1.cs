@@ -80,7 +80,7 @@ namespace LanviVia
         // 受信表示の文字サイズ。cmb_font_size の項目と一対一
         public float[] font_size_tbl = { 8, 9, 10, 11, 12, 14, 16, 18, 20 };
         // 受信Log (SaveSetting が開閉する)
-        public int file_size_max = 10 * 1024 * 1024;
+        public long file_size_max = 10 * 1024 * 1024;
         public bool log_time_stamp = true;
         public bool log_save = false;
         public SaveFileDialog save_file;
@@ -313,7 +313,7 @@ namespace LanviVia
             using (SaveSetting dlg = new SaveSetting(this)) {
                 dlg.ShowDialog(this);
                 // ダイアログは MB で持つ
-                file_size_max = dlg.file_size_max * 1024 * 1024;
+                file_size_max = dlg.file_size_max * 1024L * 1024;
             }
         }
         //--------------------------------------------------------------------------------
@@ -460,7 +460,7 @@ namespace LanviVia
             if (!send_running()) {
                 return;
             }
-            int interval_ms = repeat_interval_sec * 1000;
+            int interval_ms = (int)Math.Min(repeat_interval_sec * 1000L, int.MaxValue);
             int elapsed_ms = (int)Math.Min((DateTime.Now - send_time).TotalMilliseconds, interval_ms);
             write_status.label_rpt_cnt.Text = send_done + " / " + (repeat_count == 0 ? "∞" : repeat_count.ToString()) + " 回";
             if (repeat_condition_ena) {
@@ -470,7 +470,7 @@ namespace LanviVia
                 write_status.label_exe.Text = "実行中";
                 write_status.progressBar_interval.Maximum = Math.Max(interval_ms, 1);
                 write_status.progressBar_interval.Value = elapsed_ms;
-                write_status.label_interval.Text = "次の送信まで " + ((interval_ms - elapsed_ms) / 1000.0).ToString("0.0") + " 秒";
+                write_status.label_interval.Text = "次の送信まで " + (repeat_interval_sec - elapsed_ms / 1000.0).ToString("0.0") + " 秒";
             }
         }
 

@@ -98,7 +98,7 @@ namespace LanviVia
             // InitializeComponent must come first, since the lines below write into its controls.
             InitializeComponent();
             // ファイル最大サイズ表示の更新
-            file_size_max = f1.file_size_max/1024/1024;
+            file_size_max = (int)(f1.file_size_max/1024/1024);
             // Form1 keeps the limit in bytes. The two integer divisions truncate: 10,485,760 gives
             // 10, and 1,500,000 gives 1.
             this.text_file_max.Text = file_size_max.ToString();
@@ -330,8 +330,8 @@ namespace LanviVia
         //  --> 設置、変更があったらこのタイミングで入力正当性をチェックする。
         //  ------------------------
         private TextBox textbox_cleanup(TextBox src_textbox) {
-            // Unlike the repeat dialog, the default here is "1". Empty text or a non-digit gives
-            // "1".
+            // Unlike the repeat dialog, the default here is "1". Empty text, a non-digit or a number
+            // too big for an int gives "1".
             TextBox tpw = src_textbox;
 
             int     text_len = tpw.TextLength;
@@ -350,6 +350,9 @@ namespace LanviVia
                     abnormal_flag = true;
                     break;
                 }
+            }
+            if(!abnormal_flag && !Int32.TryParse(tpw.Text, out _)) {
+                abnormal_flag = true;
             }
             if(abnormal_flag) {
                 // 規定値に設定

@@ -227,7 +227,8 @@ namespace LanviVia
         //  ------------------------
         private TextBox textbox_cleanup(TextBox src_textbox) {
             // This returns the same TextBox it was given, so callers just reassign their own
-            // field. Empty text, or any character outside '0'..'9', resets the box to "0".
+            // field. Empty text, any character outside '0'..'9', or a number too big for an int,
+            // resets the box to "0".
             // Non-ASCII characters become '?' when encoded and so also fail.
             TextBox tpw = src_textbox;
 
@@ -247,6 +248,9 @@ namespace LanviVia
                     abnormal_flag = true;
                     break;
                 }
+            }
+            if(!abnormal_flag && !int.TryParse(tpw.Text, out _)) {
+                abnormal_flag = true;
             }
             if(abnormal_flag) {
                 // 規定値に設定
@@ -269,8 +273,7 @@ namespace LanviVia
         }
         // KeyUp
         private void count_key_up( object sender , KeyEventArgs e) {
-            // This runs on every key release, so the count box holds only digits by the time OK
-            // parses it.
+            // This runs on every key release, and OK runs it once more before parsing.
             text_count = textbox_cleanup(text_count);
             // Keyの取り回し
             repeat_key_up(e);
@@ -321,6 +324,9 @@ namespace LanviVia
         private void btn_ok_Click(object sender, EventArgs e) {
             // This is the only place the results are taken from the controls.
             this.OK = true;
+            // Text pasted with the mouse raises no KeyUp, so it is cleaned up here too.
+            text_count = textbox_cleanup(text_count);
+            text_interval = textbox_cleanup(text_interval);
             this.count = int.Parse(text_count.Text);
             this.interval_sec = int.Parse(text_interval.Text);
             this.condition_ena = cb_condition_ena.Checked;

@@ -109,12 +109,15 @@ namespace LanviVia.Tests
         public void repeat_dialog_ok_reaches_repeat_fields_after_digit_cleanup()
         {
             f1 = Ui.show();
-            string count_after_letter = null, interval_after_zero = null;
+            string count_after_letter = null, count_after_overflow = null, interval_after_zero = null;
             Ui.on_dialog(d => {
                 TextBox count = Ui.get<TextBox>(d, "text_count");
                 count.Text = "12a";
                 Ui.key_up(count);
                 count_after_letter = count.Text;
+                count.Text = "99999999999";
+                Ui.key_up(count);
+                count_after_overflow = count.Text;
                 count.Text = "5";
                 TextBox interval = Ui.get<TextBox>(d, "text_interval");
                 interval.Text = "07";
@@ -124,30 +127,55 @@ namespace LanviVia.Tests
                 Ui.get<TextBox>(d, "text_condition").Text = "OK>";
                 Ui.get<Button>(d, "btn_ok").PerformClick();
             });
-            Ui.get<Button>(f1, "btn_repeat").PerformClick();
+            Button btn_repeat = Ui.get<Button>(f1, "btn_repeat");
+            btn_repeat.PerformClick();
             Assert.Equal("0", count_after_letter);
+            Assert.Equal("0", count_after_overflow);
             Assert.Equal("7", interval_after_zero);
             Assert.Equal(5, f1.repeat_count);
             Assert.Equal(7, f1.repeat_interval_sec);
             Assert.True(f1.repeat_condition_ena);
             Assert.Equal("OK>", f1.repeat_condition_str);
+
+            // pasted with the mouse: no KeyUp before OK
+            Ui.on_dialog(d => {
+                Ui.get<TextBox>(d, "text_count").Text = "3x";
+                Ui.get<Button>(d, "btn_ok").PerformClick();
+            });
+            btn_repeat.PerformClick();
+            Assert.Equal(0, f1.repeat_count);
+            Assert.Equal(7, f1.repeat_interval_sec);
         }
 
         [Fact]
         public void log_dialog_limit_never_goes_below_1_mb_and_reaches_form_in_bytes()
         {
             f1 = Ui.show();
-            string limit_after_zero = null;
+            string limit_after_zero = null, limit_after_overflow = null;
             Ui.on_dialog(d => {
                 TextBox limit = Ui.get<TextBox>(d, "text_file_max");
                 limit.Text = "0";
                 Ui.key_up(limit);
                 limit_after_zero = limit.Text;
+                limit.Text = "99999999999";
+                Ui.key_up(limit);
+                limit_after_overflow = limit.Text;
                 Ui.get<Button>(d, "btn_close").PerformClick();
             });
-            Ui.get<Button>(f1, "btn_log").PerformClick();
+            Button btn_log = Ui.get<Button>(f1, "btn_log");
+            btn_log.PerformClick();
             Assert.Equal("1", limit_after_zero);
+            Assert.Equal("1", limit_after_overflow);
             Assert.Equal(1024 * 1024, f1.file_size_max);
+
+            Ui.on_dialog(d => {
+                TextBox limit = Ui.get<TextBox>(d, "text_file_max");
+                limit.Text = "4096";
+                Ui.key_up(limit);
+                Ui.get<Button>(d, "btn_close").PerformClick();
+            });
+            btn_log.PerformClick();
+            Assert.Equal(4096L * 1024 * 1024, f1.file_size_max);
         }
     }
 }

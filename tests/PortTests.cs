@@ -181,6 +181,11 @@ namespace LanviVia.Tests
             Assert.True(status.Stop);
             Assert.True(status.IsDisposed);
             Assert.True(Ui.get<Button>(f1, "btn_send").Enabled);
+
+            // more than 24.8 days in milliseconds overflows an int
+            f1.repeat_interval_sec = 9999999;
+            Ui.get<Button>(f1, "btn_send").PerformClick();
+            Assert.StartsWith("次の送信まで 999999", Ui.get<Write_status>(f1, "write_status").label_interval.Text);
         }
     }
 }
