@@ -111,7 +111,7 @@ namespace LanviVia
             this.font_size = f1.font_size_tbl[cmb_font_size.SelectedIndex];
             cmb_idx = cmb_font_size.SelectedIndex;
             cmb_font_size.TabIndex = def_FONT_SIZE_WIDTH;
-            cmb_font_size.DropDownClosed += new EventHandler(cmb_font_size_drop_down_closed);
+            cmb_font_size.SelectedIndexChanged += new EventHandler(cmb_font_size_selected_index_changed);
 
             //btn_back_color
             btn_back_color.Location = new System.Drawing.Point(def_BACK_COLOR_X, def_BACK_COLOR_Y);
@@ -189,10 +189,9 @@ namespace LanviVia
             sample_text.Font = new Font("ＭＳ ゴシック", font_size);
         }
 
-        private void cmb_font_size_drop_down_closed(Object sender, EventArgs e)
+        private void cmb_font_size_selected_index_changed(Object sender, EventArgs e)
         {
-            // Size is only applied when the drop-down closes, so changing it with the keyboard
-            // while closed does not update the preview.
+            // Every change of the size, from the list or from the keyboard, updates the preview.
             font_size_change();
         }
 

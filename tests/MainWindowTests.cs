@@ -92,17 +92,22 @@ namespace LanviVia.Tests
             Assert.Equal(Color.White, pane.BackColor);
             Assert.Equal(4, f1.cmb_font_size.SelectedIndex);
 
+            float default_size = 0;
             Ui.on_dialog(d => {
                 Ui.get<Button>(d, "btn_default").PerformClick();
+                default_size = Ui.get<TextBox>(d, "sample_text").Font.Size;
+                // as the arrow keys change it, with the list closed
+                Ui.get<ComboBox>(d, "cmb_font_size").SelectedIndex = 6;
                 Ui.get<TextBox>(d, "sample_text").BackColor = Color.Navy;
                 Ui.get<TextBox>(d, "sample_text").ForeColor = Color.Yellow;
                 Ui.get<Button>(d, "btn_ok").PerformClick();
             });
             btn_color.PerformClick();
+            Assert.Equal(9f, default_size);
             Assert.Equal(Color.Navy, pane.BackColor);
             Assert.Equal(Color.Yellow, pane.ForeColor);
-            Assert.Equal(9f, pane.Font.Size);
-            Assert.Equal(1, f1.cmb_font_size.SelectedIndex);
+            Assert.Equal(16f, pane.Font.Size);
+            Assert.Equal(6, f1.cmb_font_size.SelectedIndex);
         }
 
         [Fact]
