@@ -300,7 +300,7 @@ namespace LanviVia
                     // ファイル情報更新：ファイル名とサイズ
                     file_name_size_update(f1.save_file.FileName);
                     // 保存先ディレクトリを記録
-                    f1.save_path = f1.save_file.FileName.Replace(Path.GetFileName(f1.save_file.FileName),"");
+                    f1.save_path = Path.GetDirectoryName(f1.save_file.FileName);
                     // オペレーションフラグ　保存開始
                     f1.log_save = true;
                 }else {
