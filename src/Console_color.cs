@@ -186,7 +186,9 @@ namespace LanviVia
             // or an out-of-range index results.
             font_size = f1.font_size_tbl[cmb_font_size.SelectedIndex];
             cmb_idx = cmb_font_size.SelectedIndex;
+            Font old_font = sample_text.Font;
             sample_text.Font = new Font("ＭＳ ゴシック", font_size);
+            old_font.Dispose();
         }
 
         private void cmb_font_size_selected_index_changed(Object sender, EventArgs e)

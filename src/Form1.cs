@@ -276,7 +276,9 @@ namespace LanviVia
         //  
         private void cmb_font_size_SelectedIndexChanged(object sender, EventArgs e)
         {
+            Font old_font = richTextBox_rcv_asc.Font;
             richTextBox_rcv_asc.Font = new Font("ＭＳ ゴシック", font_size_tbl[cmb_font_size.SelectedIndex]);
+            old_font.Dispose();
         }
         //--------------------------------------------------------------------------------
         // 
@@ -290,7 +292,9 @@ namespace LanviVia
                     cmb_font_size.SelectedIndex = dlg.cmb_idx;
                     richTextBox_rcv_asc.BackColor = dlg.value.BackColor;
                     richTextBox_rcv_asc.ForeColor = dlg.value.ForeColor;
+                    Font old_font = richTextBox_rcv_asc.Font;
                     richTextBox_rcv_asc.Font = dlg.value.Font;
+                    old_font.Dispose();
                 }
             }
         }

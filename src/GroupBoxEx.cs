@@ -35,9 +35,13 @@ namespace LanviVia {
       textRect.X += 6;
       textRect.Width = textSize.Width;
       textRect.Height = textSize.Height;
-      e.Graphics.FillRectangle(new SolidBrush(this.BackColor), textRect);     
+      using (SolidBrush back_brush = new SolidBrush(this.BackColor)) {
+        e.Graphics.FillRectangle(back_brush, textRect);
+      }
       // テキスト 
-      e.Graphics.DrawString(Text, Font, new SolidBrush(ForeColor), textRect); 
+      using (SolidBrush text_brush = new SolidBrush(ForeColor)) {
+        e.Graphics.DrawString(Text, Font, text_brush, textRect);
+      }
     } 
   } 
 } 
