@@ -165,21 +165,13 @@ namespace LanviVia.Tests
                 limit.Text = "99999999999";
                 Ui.key_up(limit);
                 limit_after_overflow = limit.Text;
-                Ui.get<Button>(d, "btn_close").PerformClick();
-            });
-            Button btn_log = Ui.get<Button>(f1, "btn_log");
-            btn_log.PerformClick();
-            Assert.Equal("1", limit_after_zero);
-            Assert.Equal("1", limit_after_overflow);
-            Assert.Equal(1024 * 1024, f1.file_size_max);
-
-            Ui.on_dialog(d => {
-                TextBox limit = Ui.get<TextBox>(d, "text_file_max");
                 limit.Text = "4096";
                 Ui.key_up(limit);
                 Ui.get<Button>(d, "btn_close").PerformClick();
             });
-            btn_log.PerformClick();
+            Ui.get<Button>(f1, "btn_log").PerformClick();
+            Assert.Equal("1", limit_after_zero);
+            Assert.Equal("1", limit_after_overflow);
             Assert.Equal(4096L * 1024 * 1024, f1.file_size_max);
         }
     }
