@@ -73,9 +73,9 @@ namespace LanviVia
         /// </summary>
         public int cmb_idx { get; set; }
 
-        public Console_color(Form1 asc)
+        public Console_color(Form1 f)
         {
-            f1 = asc;
+            f1 = f;
             OK = false;
             InitializeComponent();
         }
