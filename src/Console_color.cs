@@ -110,7 +110,7 @@ namespace LanviVia
             cmb_font_size.SelectedIndex = f1.cmb_font_size.SelectedIndex;
             this.font_size = f1.font_size_tbl[cmb_font_size.SelectedIndex];
             cmb_idx = cmb_font_size.SelectedIndex;
-            cmb_font_size.TabIndex = def_FONT_SIZE_WIDTH;
+            cmb_font_size.TabIndex = 50;
             cmb_font_size.SelectedIndexChanged += new EventHandler(cmb_font_size_selected_index_changed);
 
             //btn_back_color
