@@ -22,7 +22,7 @@ namespace LanviVia
         private Button btn_back_color;
 
         private const int def_FORE_COLOR_X = def_BACK_COLOR_X + def_BACK_COLOR_WIDTH + def_SPACE; //72;
-        private const int def_FORE_COLOR_Y = 35;
+        private const int def_FORE_COLOR_Y = def_BACK_COLOR_Y; //35;
         private const int def_FORE_COLOR_WIDTH = 60;
         private const int def_FORE_COLOR_HEIGHT = 23;
         private Button btn_text_color;
@@ -34,12 +34,12 @@ namespace LanviVia
         private Button btn_ok;
 
         private const int def_CANCEL_X = def_FORE_COLOR_X; //72;
-        private const int def_CANCEL_Y = 159;
+        private const int def_CANCEL_Y = def_OK_Y; //159;
         private const int def_CANCEL_WIDTH = def_OK_WIDTH;
         private const int def_CANCEL_HEIGHT = def_OK_HEIGHT;
         private Button btn_cancel;
 
-        private const int def_DEFAULT_X = 6;
+        private const int def_DEFAULT_X = def_SPACE; //6;
         private const int def_DEFAULT_Y = 130;
         private const int def_DEFAULT_WIDTH = 126;
         private const int def_DEFAULT_HEIGHT = 23;
