@@ -194,7 +194,7 @@ namespace LanviVia
             // OK・Cancelボタン
             this.btn_ok.Location = new System.Drawing.Point(def_OK_X, def_OK_Y);
             this.btn_ok.Name = "btn_ok";
-            this.btn_ok.Size = new System.Drawing.Size(def_SPACE*4, 23);
+            this.btn_ok.Size = new System.Drawing.Size(def_OK_WIDTH, def_OK_HEIGHT);
             this.btn_ok.TabIndex = 1;
             this.btn_ok.Text = "OK";
             this.btn_ok.UseVisualStyleBackColor = true;
@@ -202,7 +202,7 @@ namespace LanviVia
             //
             this.btn_cancel.Location = new System.Drawing.Point(def_CANCEL_X , def_CANCEL_Y);
             this.btn_cancel.Name = "btn_cancel";
-            this.btn_cancel.Size = new System.Drawing.Size(def_SPACE*6, 23);
+            this.btn_cancel.Size = new System.Drawing.Size(def_CANCEL_WIDTH, def_CANCEL_HEIGHT);
             this.btn_cancel.TabIndex = 1;
             this.btn_cancel.Text = "Cancel";
             this.btn_cancel.UseVisualStyleBackColor = true;
