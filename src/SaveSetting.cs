@@ -46,8 +46,7 @@ namespace LanviVia
         // 最大ファイルサイズ（ラベル）
         const int def_LABEL_FILE_X      = def_SAVE_X;
         /// <summary>
-        /// 91 + 23 + 6 = 120. This matches the fixed Y of 120 used for the max-size labels in
-        /// InitializeComponent.
+        /// 91 + 23 + 6 = 120.
         /// </summary>
         const int def_LABEL_FILE_Y      = def_TIMESTAMP_Y + def_TIMESTAMP_HEIGHT + def_SPACE;
         const int def_LABEL_FILE_WIDTH  = 40;
@@ -158,7 +157,7 @@ namespace LanviVia
             //ファイル最大サイズ ラベル&入力ボックス
             // ウィンドウ位置的にはここだがタブ順は後ろに持ってくる
             this.label_file_max.AutoSize = true;
-            this.label_file_max.Location = new System.Drawing.Point(def_LABEL_FILE_X, 120);
+            this.label_file_max.Location = new System.Drawing.Point(def_LABEL_FILE_X, def_LABEL_FILE_Y);
             this.label_file_max.Name = "label_file_max";
             this.label_file_max.Size = new System.Drawing.Size(def_LABEL_FILE_WIDTH, def_LABEL_FILE_HEIGHT );
             this.label_file_max.TabIndex = 3;
@@ -167,9 +166,9 @@ namespace LanviVia
             this.toolTip1.SetToolTip(this.label_file_max, "自動的にファイル保存を停止します");
 
             this.label_file_unit.AutoSize = true;
-            this.label_file_unit.Location = new System.Drawing.Point(def_LABEL_FILE_UNIT_X, 120);
+            this.label_file_unit.Location = new System.Drawing.Point(def_LABEL_FILE_UNIT_X, def_LABEL_FILE_UNIT_Y);
             this.label_file_unit.Name = "label_file_unit";
-            this.label_file_unit.Size = new System.Drawing.Size(def_LABEL_FILE_WIDTH, def_LABEL_FILE_HEIGHT);
+            this.label_file_unit.Size = new System.Drawing.Size(def_LABEL_FILE_UNIT_WIDTH, def_LABEL_FILE_UNIT_HEIGHT);
             this.label_file_unit.TabIndex = 3;
             this.label_file_unit.Text = "MB";
 
