@@ -331,12 +331,10 @@ namespace LanviVia
         private TextBox textbox_cleanup(TextBox src_textbox) {
             // Unlike the repeat dialog, the default here is "1". Empty text, a non-digit or a number
             // too big for an int gives "1".
-            TextBox tpw = src_textbox;
-
-            int     text_len = tpw.TextLength;
+            int     text_len = src_textbox.TextLength;
             int     i;
             byte    ascii_chr;
-            byte[]  chr_array = System.Text.Encoding.ASCII.GetBytes(tpw.Text);
+            byte[]  chr_array = System.Text.Encoding.ASCII.GetBytes(src_textbox.Text);
             bool    abnormal_flag = false;
             //
             if(text_len < 1) {
@@ -350,29 +348,29 @@ namespace LanviVia
                     break;
                 }
             }
-            if(!abnormal_flag && !Int32.TryParse(tpw.Text, out _)) {
+            if(!abnormal_flag && !Int32.TryParse(src_textbox.Text, out _)) {
                 abnormal_flag = true;
             }
             if(abnormal_flag) {
                 // 規定値に設定
-                tpw.Text = "1";
-                tpw.SelectionStart = tpw.Text.Length;
+                src_textbox.Text = "1";
+                src_textbox.SelectionStart = src_textbox.Text.Length;
             }else{
                 if(text_len >= 2) {
                     // 先頭が「0」だったら削る
                     if(chr_array[0] == (byte)'0') {
-                        tpw.Text = tpw.Text.Remove(0,1);
-                        tpw.SelectionStart = tpw.Text.Length;
+                        src_textbox.Text = src_textbox.Text.Remove(0,1);
+                        src_textbox.SelectionStart = src_textbox.Text.Length;
                     }
                 }
             }
             // This runs after the leading-zero strip, so "00" first becomes "0" and then "1". The
             // limit is never below 1 MB.
-            if(tpw.Text == "0") {
-                tpw.Text = "1";
-                tpw.SelectionStart = tpw.Text.Length;
+            if(src_textbox.Text == "0") {
+                src_textbox.Text = "1";
+                src_textbox.SelectionStart = src_textbox.Text.Length;
             }
-            return tpw;
+            return src_textbox;
         }
         // KeyUp
         private void file_max_keyup( object sender , KeyEventArgs e) {

@@ -230,12 +230,10 @@ namespace LanviVia
             // field. Empty text, any character outside '0'..'9', or a number too big for an int,
             // resets the box to "0".
             // Non-ASCII characters become '?' when encoded and so also fail.
-            TextBox tpw = src_textbox;
-
-            int     text_len = tpw.TextLength;
+            int     text_len = src_textbox.TextLength;
             int     i;
             byte    ascii_chr;
-            byte[]  chr_array = System.Text.Encoding.ASCII.GetBytes(tpw.Text);
+            byte[]  chr_array = System.Text.Encoding.ASCII.GetBytes(src_textbox.Text);
             bool    abnormal_flag = false;
             //
             if(text_len < 1) {
@@ -249,27 +247,27 @@ namespace LanviVia
                     break;
                 }
             }
-            if(!abnormal_flag && !int.TryParse(tpw.Text, out _)) {
+            if(!abnormal_flag && !int.TryParse(src_textbox.Text, out _)) {
                 abnormal_flag = true;
             }
             if(abnormal_flag) {
                 // 規定値に設定
-                tpw.Text = "0";
+                src_textbox.Text = "0";
                 // Setting Text moves the caret, so it is put back at the end to keep typing in
                 // place.
-                tpw.SelectionStart = tpw.Text.Length;
+                src_textbox.SelectionStart = src_textbox.Text.Length;
             }else{
                 // A lone "0" is left alone. Only one leading zero is removed per call: "007"
                 // becomes "07", and the next key release makes it "7".
                 if(text_len >= 2) {
                     // 先頭が「0」だったら削る
                     if(chr_array[0] == (byte)'0') {
-                        tpw.Text = tpw.Text.Remove(0,1);
-                        tpw.SelectionStart = tpw.Text.Length;
+                        src_textbox.Text = src_textbox.Text.Remove(0,1);
+                        src_textbox.SelectionStart = src_textbox.Text.Length;
                     }
                 }
             }
-            return tpw;
+            return src_textbox;
         }
         // KeyUp
         private void count_key_up( object sender , KeyEventArgs e) {
