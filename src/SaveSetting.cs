@@ -188,7 +188,7 @@ namespace LanviVia
             this.checkBox_time_stamp.AutoSize = true;
             this.checkBox_time_stamp.CheckState = CheckState.Checked;
             this.checkBox_time_stamp.Location = new System.Drawing.Point(def_TIMESTAMP_X, def_TIMESTAMP_Y);
-            this.checkBox_time_stamp.Name = "checkBox_translate";
+            this.checkBox_time_stamp.Name = "checkBox_time_stamp";
             this.checkBox_time_stamp.Size = new System.Drawing.Size(def_TIMESTAMP_WIDTH, def_TIMESTAMP_HEIGHT);
             this.checkBox_time_stamp.TabIndex = 43;
             this.checkBox_time_stamp.Text = "ログにタイムスタンプを付加";
